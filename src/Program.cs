@@ -6,6 +6,7 @@ using System.Net;
 using System.Text;
 using System.Xml;
 using System.Data;
+using System.Configuration;
 using System.Net.Mail;
 using MySql.Data;
 using MySql.Data.MySqlClient;
@@ -132,7 +133,7 @@ namespace Futures5MinuteCheck
         /// </summary>
         static Decimal GetPriceCME(String futureaddress)
         {
-            string startUrl = "http://www.cmegroup.com/trading/";
+            string startUrl = ConfigurationManager.AppSettings["CmeUrl"];
             string pageSource = ScreenScrape(startUrl+futureaddress);
             String support = SectionCapture(pageSource, "<tbody>", "</tbody>", "&");
             var newRow = ReadXML(support, "/tbody", "td", false);
@@ -153,7 +154,7 @@ namespace Futures5MinuteCheck
         /// </summary>
         static Decimal GetPriceICE(String futureaddress)
         {
-            string startUrl = "http://www.bloomberg.com/quote/";
+            string startUrl = ConfigurationManager.AppSettings["QuoteUrl"];
             string pageSource = ScreenScrape(startUrl+futureaddress);
 
             string a = getBetween(pageSource, "itemprop=\"price\"", "/>");
@@ -168,7 +169,7 @@ namespace Futures5MinuteCheck
 
 
             //Check Snapshot
-            MySqlConnection conn = new MySqlConnection("Database=myoptions;Data Source=db.example;User Id=<db-user>;Password=<db-password>");
+            MySqlConnection conn = new MySqlConnection(ConfigurationManager.AppSettings["MySqlConnection"]);
             conn.Open();
 
             foreach (String fut in GetFutureNames("futures_pair.txt"))
@@ -282,7 +283,7 @@ namespace Futures5MinuteCheck
         {
             //Get Futures
             //Check Snapshot
-            MySqlConnection conn = new MySqlConnection("Database=myoptions;Data Source=db.example;User Id=<db-user>;Password=<db-password>");
+            MySqlConnection conn = new MySqlConnection(ConfigurationManager.AppSettings["MySqlConnection"]);
             conn.Open();
             // futures.txt layout: field 0 is the name and database key, field 2 is the page path,
             // and field 3 is the truncation digits. If GetFutureNames returns null after a blob
@@ -291,7 +292,7 @@ namespace Futures5MinuteCheck
             {
                 
 
-                string startUrl = "http://www.cmegroup.com/trading/";
+                string startUrl = ConfigurationManager.AppSettings["CmeUrl"];
                 string pageSource = ScreenScrape(startUrl + fut.Split(',')[2]);
                 // The "&" characters are removed so that entity references do not reach LoadXml.
                 // ReadXML depends on this for the tick-format cells.
@@ -364,7 +365,7 @@ namespace Futures5MinuteCheck
             //ICE
             foreach (String fut in GetFutureNames("futures_ice.txt"))
             {
-                string startUrl = "http://www.bloomberg.com/quote/";
+                string startUrl = ConfigurationManager.AppSettings["QuoteUrl"];
                 string pageSource = ScreenScrape(startUrl + fut.Split(',')[2]);
 
                 // The price text is taken from the first itemprop="price" attribute. Decimal.Parse
@@ -757,9 +758,9 @@ namespace Futures5MinuteCheck
             try
             {
                 SmtpClient smtp = new SmtpClient();
-                smtp.Host = "smtp.gmail.com";
-                smtp.Port = 587;
-                smtp.EnableSsl = true;
+                smtp.Host = ConfigurationManager.AppSettings["SmtpHost"];
+                smtp.Port = int.Parse(ConfigurationManager.AppSettings["SmtpPort"]);
+                smtp.EnableSsl = bool.Parse(ConfigurationManager.AppSettings["SmtpEnableSsl"]);
                 smtp.Timeout = 10000;
                 smtp.DeliveryMethod = SmtpDeliveryMethod.Network;
                 smtp.UseDefaultCredentials = false;
@@ -789,7 +790,7 @@ namespace Futures5MinuteCheck
         /// </summary>
         private static String[] GetFutureNames(String BlobName)
         {
-            CloudStorageAccount storageAccount = CloudStorageAccount.Parse("DefaultEndpointsProtocol=https;AccountName=<storage-account>;AccountKey=<storage-account-key>");
+            CloudStorageAccount storageAccount = CloudStorageAccount.Parse(ConfigurationManager.AppSettings["StorageConnection"]);
             CloudBlobClient blobClient = storageAccount.CreateCloudBlobClient();
             try
             {
@@ -798,7 +799,7 @@ namespace Futures5MinuteCheck
                 string text;
                 using (var memoryStream = new MemoryStream())
                 {
-                    blob.DownloadToStream(memoryStream);
+                    blob.DownloadToStreamAsync(memoryStream).Wait();
                     text = System.Text.Encoding.UTF8.GetString(memoryStream.ToArray());
                 }
                 List<String> list = new List<String>();
