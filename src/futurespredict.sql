@@ -1,0 +1,10 @@
+-- The band snapshots that GetFutures reads, newest SNAPSHOTDATE first.
+CREATE TABLE IF NOT EXISTS futurespredict (
+  future VARCHAR(20) NOT NULL,
+  SNAPSHOTDATE DATETIME NOT NULL,
+  PERIOD INT NOT NULL,
+  SELL05 DECIMAL(12,4),
+  BUY05 DECIMAL(12,4),
+  SELL1 DECIMAL(12,4),
+  BUY1 DECIMAL(12,4)
+);
