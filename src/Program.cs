@@ -325,8 +325,8 @@ namespace Futures5MinuteCheck
                     // converts them to decimals first.
                     Decimal sell = fut.Split(',')[0] == "ZB" ? parseZB(testreader[0].ToString()) : Decimal.Parse(testreader[0].ToString());
                     Decimal buy = fut.Split(',')[0] == "ZB" ? parseZB(testreader[1].ToString()) : Decimal.Parse(testreader[1].ToString());
-                    Decimal sell1 = fut.Split(',')[0] == "ZB" ? parseZB(testreader[2].ToString()) : Decimal.Parse(testreader[2].ToString());
-                    Decimal buy1 = fut.Split(',')[0] == "ZB" ? parseZB(testreader[3].ToString()) : Decimal.Parse(testreader[3].ToString());
+                    Decimal sell1 = SD2 ? sell : fut.Split(',')[0] == "ZB" ? parseZB(testreader[2].ToString()) : Decimal.Parse(testreader[2].ToString());
+                    Decimal buy1 = SD2 ? buy : fut.Split(',')[0] == "ZB" ? parseZB(testreader[3].ToString()) : Decimal.Parse(testreader[3].ToString());
 
 
                     // The price is the CLOSE column of the row with the largest volume.
@@ -336,7 +336,7 @@ namespace Futures5MinuteCheck
                     {
                         if (price >= sell1*(Decimal)0.9997)
                         {
-                            msg = msg + "$$$$ Period:" + testreader[4].ToString() + " 2D ALERT$$$$$  " + fut.Split(',')[0] + " sell signal at " + sell1 + ", current price is " + price + ".|";
+                            msg = msg + "$$$$ Period:" + testreader[SD2 ? 2 : 4].ToString() + " 2D ALERT$$$$$  " + fut.Split(',')[0] + " sell signal at " + sell1 + ", current price is " + price + ".|";
 
                         }
                         else
@@ -348,7 +348,7 @@ namespace Futures5MinuteCheck
                     {
                         if (price <= buy1 * (Decimal)1.0003)
                         {
-                            msg = msg + "$$$$ Period:" + testreader[4].ToString() + " 2D ALERT$$$$$  " + fut.Split(',')[0] + " buy signal at " + buy1 + ", current price is " + price + ".| ";
+                            msg = msg + "$$$$ Period:" + testreader[SD2 ? 2 : 4].ToString() + " 2D ALERT$$$$$  " + fut.Split(',')[0] + " buy signal at " + buy1 + ", current price is " + price + ".| ";
 
                         }
                         else
@@ -384,7 +384,7 @@ namespace Futures5MinuteCheck
                 }
                 else
                 {
-                    // In 2SD mode this query returns only two columns.
+                    // In 2SD mode this query returns only two columns: each band is also its 2D band, with no period.
                     SQL = "SELECT SELL05 AS SELL1, BUY05 AS BUY1 FROM futurespredict WHERE future = @future ORDER BY SNAPSHOTDATE DESC LIMIT 3;";
 
                 }
@@ -398,8 +398,8 @@ namespace Futures5MinuteCheck
                 {
                     Decimal sell = fut.Split(',')[0] == "ZB" ? parseZB(testreader[0].ToString()) : Decimal.Parse(testreader[0].ToString());
                     Decimal buy = fut.Split(',')[0] == "ZB" ? parseZB(testreader[1].ToString()) : Decimal.Parse(testreader[1].ToString());
-                    Decimal sell1 = fut.Split(',')[0] == "ZB" ? parseZB(testreader[2].ToString()) : Decimal.Parse(testreader[2].ToString());
-                    Decimal buy1 = fut.Split(',')[0] == "ZB" ? parseZB(testreader[3].ToString()) : Decimal.Parse(testreader[3].ToString());
+                    Decimal sell1 = SD2 ? sell : fut.Split(',')[0] == "ZB" ? parseZB(testreader[2].ToString()) : Decimal.Parse(testreader[2].ToString());
+                    Decimal buy1 = SD2 ? buy : fut.Split(',')[0] == "ZB" ? parseZB(testreader[3].ToString()) : Decimal.Parse(testreader[3].ToString());
 
 
                     Decimal price = Decimal.Parse(support);
@@ -407,7 +407,7 @@ namespace Futures5MinuteCheck
                     {
                         if (price >= sell1 * (Decimal)0.9997)
                         {
-                            msg = msg + "$$$$ Period:" + testreader[4].ToString() + " 2D ALERT$$$$$  " + fut.Split(',')[0] + " sell signal at " + sell1 + ", current price is " + price + ".|";
+                            msg = msg + "$$$$ Period:" + (SD2 ? "" : testreader[4].ToString()) + " 2D ALERT$$$$$  " + fut.Split(',')[0] + " sell signal at " + sell1 + ", current price is " + price + ".|";
 
                         }
                         else
@@ -420,7 +420,7 @@ namespace Futures5MinuteCheck
                     {
                         if (price <= buy1 * (Decimal)1.0003)
                         {
-                            msg = msg + "$$$$ Period:" + testreader[4].ToString() + " 2D ALERT$$$$$  " + fut.Split(',')[0] + " buy signal at " + buy1 + ", current price is " + price + ".| ";
+                            msg = msg + "$$$$ Period:" + (SD2 ? "" : testreader[4].ToString()) + " 2D ALERT$$$$$  " + fut.Split(',')[0] + " buy signal at " + buy1 + ", current price is " + price + ".| ";
 
                         }
                         else
@@ -485,8 +485,8 @@ namespace Futures5MinuteCheck
                 {
                     Decimal sell = Decimal.Parse(testreader[0].ToString());
                     Decimal buy = Decimal.Parse(testreader[1].ToString());
-                    Decimal sell1 = Decimal.Parse(testreader[2].ToString());
-                    Decimal buy1 = Decimal.Parse(testreader[3].ToString());
+                    Decimal sell1 = SD2 ? sell : Decimal.Parse(testreader[2].ToString());
+                    Decimal buy1 = SD2 ? buy : Decimal.Parse(testreader[3].ToString());
 
 
 
@@ -494,7 +494,7 @@ namespace Futures5MinuteCheck
                     {
                         if (pairofprices >= sell1 * (Decimal)0.9997)
                         {
-                            msg = msg + "$$$$ Period:" + testreader[4].ToString() + " 2D ALERT$$$$$  " + fut.Split(',')[0] + " sell signal at " + sell1 + ", current price is " + pairofprices + ".|";
+                            msg = msg + "$$$$ Period:" + testreader[SD2 ? 2 : 4].ToString() + " 2D ALERT$$$$$  " + fut.Split(',')[0] + " sell signal at " + sell1 + ", current price is " + pairofprices + ".|";
 
                         }
                         else
@@ -507,7 +507,7 @@ namespace Futures5MinuteCheck
                     {
                         if (pairofprices <= buy1 * (Decimal)1.0003)
                         {
-                            msg = msg + "$$$$ Period:" + testreader[4].ToString() + " 2D ALERT$$$$$  " + fut.Split(',')[0] + " buy signal at " + buy1 + ", current price is " + pairofprices + ".| ";
+                            msg = msg + "$$$$ Period:" + testreader[SD2 ? 2 : 4].ToString() + " 2D ALERT$$$$$  " + fut.Split(',')[0] + " buy signal at " + buy1 + ", current price is " + pairofprices + ".| ";
 
                         }
                         else

@@ -87,6 +87,19 @@ namespace Futures5MinuteCheck.Tests
         }
 
         [Fact]
+        public void TwoSdModeAlertsOnTheTwoSdBands()
+        {
+            // Each 2SD band is also its 2D band; the quote-page query gives no period.
+            string alerts = "$$$$$$$$$ 2SD ALERT $$$$$$$$$" +
+                "$$$$ Period:10 2D ALERT$$$$$  ZB buy signal at 120.7500, current price is 120.5.| " +
+                "$$$$ Period:10 2D ALERT$$$$$  CL sell signal at 80.5000, current price is 80.50.|" +
+                "$$$$ Period: 2D ALERT$$$$$  BZ sell signal at 84.0000, current price is 84.12.|" +
+                "$$$$ Period: 2D ALERT$$$$$  BZ buy signal at 84.1500, current price is 84.12.| " +
+                "$$$$ Period:10 2D ALERT$$$$$  CLBZ buy signal at -3.5500, current price is -3.62.| ";
+            Assert.Contains("\nPushover: Future Alert: " + alerts + "\n", Run(Weekday, "2SD"));
+        }
+
+        [Fact]
         public void NoBandCrossedPushesNothing()
         {
             // Three newer snapshots of every future, with bands no price reaches.
