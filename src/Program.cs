@@ -543,7 +543,7 @@ namespace Futures5MinuteCheck
             return "";
         }
         //Azure SendNotification
-        private static async void SendNotificationAsync(String msg)
+        private static void SendNotificationAsync(String msg)
         {
             Console.WriteLine(msg);
 
