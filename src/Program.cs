@@ -286,8 +286,7 @@ namespace Futures5MinuteCheck
             MySqlConnection conn = new MySqlConnection(ConfigurationManager.AppSettings["MySqlConnection"]);
             conn.Open();
             // futures.txt layout: field 0 is the name and database key, field 2 is the page path,
-            // and field 3 is the truncation digits. If GetFutureNames returns null after a blob
-            // error, this foreach throws.
+            // and field 3 is the truncation digits. A blob error from GetFutureNames ends the run.
             foreach (String fut in GetFutureNames("futures.txt"))
             {
                 
@@ -786,7 +785,7 @@ namespace Futures5MinuteCheck
 
         /// <summary>
         /// Reads one list blob from the "stock" container and splits it on CRLF or LF. A trailing
-        /// newline yields an empty last entry. Any failure is printed and returns null.
+        /// newline yields an empty last entry. Any failure is printed and thrown on to the caller.
         /// </summary>
         private static String[] GetFutureNames(String BlobName)
         {
@@ -817,7 +816,7 @@ namespace Futures5MinuteCheck
             catch (Exception e)
             {
                 Console.WriteLine("Error - " + e.Message);
-                return null;
+                throw;
 
             }
         }
