@@ -83,7 +83,7 @@ namespace Futures5MinuteCheck
                 }
                 // The hub push runs first. A Pushover failure after it is only written to the
                 // console and does not reach the e-mail path in Main.
-                SendNotificationAsync(message);
+                SendNotification(message);
                 
                 try
                 {
@@ -542,7 +542,7 @@ namespace Futures5MinuteCheck
             return "";
         }
         //Azure SendNotification
-        private static void SendNotificationAsync(String msg)
+        private static void SendNotification(String msg)
         {
             Console.WriteLine(msg);
 
