@@ -137,15 +137,10 @@ namespace Futures5MinuteCheck
             string pageSource = ScreenScrape(startUrl+futureaddress);
             String support = SectionCapture(pageSource, "<tbody>", "</tbody>", "&");
             var newRow = ReadXML(support, "/tbody", "td", false);
-            object firmType = null;
 
             IList<object> rowInfo = newRow.ItemArray;
 
-            firmType = rowInfo[0];
-
-            decimal s = (decimal)firmType;
-
-            return s;
+            return (decimal)rowInfo[0];
         }
         /// <summary>
         /// Reads the first itemprop="price" attribute on the quote page and parses the text between
@@ -372,7 +367,7 @@ namespace Futures5MinuteCheck
                 String support = getBetween(pageSource, "itemprop=\"price\"", "/>");
                 support = getBetween(support, "\"", "\"");
 
-                Console.WriteLine(fut.Split(',')[0] + " Current price:" + support.ToString());
+                Console.WriteLine(fut.Split(',')[0] + " Current price:" + support);
 
                 String SQL = "";
 
@@ -560,7 +555,7 @@ namespace Futures5MinuteCheck
         /// </summary>
         private static decimal parseZB(string reader)
         {
-            return ((decimal)Math.Floor(Decimal.Parse(reader)) + ((Decimal.Parse(reader) - (decimal)Math.Floor(Decimal.Parse(reader))) * 100) / 32);
+            return (Math.Floor(Decimal.Parse(reader)) + ((Decimal.Parse(reader) - Math.Floor(Decimal.Parse(reader))) * 100) / 32);
         }
         /// <summary>
         /// Builds one row per table row from the td cells at child positions 3, 5, 6, 7, 8 and 9.
@@ -750,7 +745,7 @@ namespace Futures5MinuteCheck
                 }
             }
 
-            return String.Join("\n", resultList.ToArray()); ;
+            return String.Join("\n", resultList.ToArray());
         }
         private static void SendMail(String subjectline, String msg)
         {
