@@ -135,8 +135,8 @@ namespace Futures5MinuteCheck
         {
             string startUrl = ConfigurationManager.AppSettings["CmeUrl"];
             string pageSource = ScreenScrape(startUrl+futureaddress);
-            String support = SectionCapture(pageSource, "<tbody>", "</tbody>", "&");
-            var newRow = ReadXML(support, "/tbody", "td", false);
+            String tableBody = SectionCapture(pageSource, "<tbody>", "</tbody>", "&");
+            var newRow = ReadXML(tableBody, "/tbody", "td", false);
 
             IList<object> rowInfo = newRow.ItemArray;
 
@@ -290,8 +290,8 @@ namespace Futures5MinuteCheck
                 string pageSource = ScreenScrape(startUrl + fut.Split(',')[2]);
                 // The "&" characters are removed so that entity references do not reach LoadXml.
                 // ReadXML depends on this for the tick-format cells.
-                String support = SectionCapture(pageSource, "<tbody>", "</tbody>", "&");
-                var newRow = ReadXML(support, "/tbody", "td", false);
+                String tableBody = SectionCapture(pageSource, "<tbody>", "</tbody>", "&");
+                var newRow = ReadXML(tableBody, "/tbody", "td", false);
                 
 
                 IList<object> rowInfo = newRow.ItemArray;
@@ -364,10 +364,10 @@ namespace Futures5MinuteCheck
 
                 // The price text is taken from the first itemprop="price" attribute. Decimal.Parse
                 // on "" throws if the marker or the quotes are missing.
-                String support = getBetween(pageSource, "itemprop=\"price\"", "/>");
-                support = getBetween(support, "\"", "\"");
+                String priceText = getBetween(pageSource, "itemprop=\"price\"", "/>");
+                priceText = getBetween(priceText, "\"", "\"");
 
-                Console.WriteLine(fut.Split(',')[0] + " Current price:" + support);
+                Console.WriteLine(fut.Split(',')[0] + " Current price:" + priceText);
 
                 String SQL = "";
 
@@ -396,7 +396,7 @@ namespace Futures5MinuteCheck
                     Decimal buy1 = SD2 ? buy : fut.Split(',')[0] == "ZB" ? parseZB(testreader[3].ToString()) : Decimal.Parse(testreader[3].ToString());
 
 
-                    Decimal price = Decimal.Parse(support);
+                    Decimal price = Decimal.Parse(priceText);
                     if (price >= sell * (Decimal)0.9997)
                     {
                         if (price >= sell1 * (Decimal)0.9997)
