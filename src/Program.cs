@@ -173,8 +173,8 @@ namespace Futures5MinuteCheck
                 // Pair line layout: field 0 is the database key, field 1 holds the leg names
                 // separated by '|', field 2 is the price expression, and field 5 is the truncation
                 // digit count.
-                string sql = names[2];
-                Console.WriteLine(sql);
+                string expression = names[2];
+                Console.WriteLine(expression);
                 foreach (String futname in names[1].Split('|'))
                 {
                     String[] naming = FindFuture(futname).Split(',');
@@ -189,15 +189,15 @@ namespace Futures5MinuteCheck
                     }
                     // This is a plain text replace, so every occurrence of the leg name in the
                     // expression is substituted, including inside longer tokens.
-                    sql = sql.Replace(futname, pricess.ToString());
-                    Console.WriteLine(sql);
+                    expression = expression.Replace(futname, pricess.ToString());
+                    Console.WriteLine(expression);
 
                 }
                 DataTable calcs = new DataTable();
                 // DataTable.Compute evaluates the pair expression after every leg name has been
                 // swapped for its price. For example, "CL-BZ" with CL 80.5 and BZ 84 becomes
                 // "80.5-84" and gives -3.5.
-                Decimal pairofprices = Decimal.Parse(calcs.Compute(sql, "").ToString());
+                Decimal pairofprices = Decimal.Parse(calcs.Compute(expression, "").ToString());
                 
 
 
@@ -433,8 +433,8 @@ namespace Futures5MinuteCheck
             foreach (String fut in GetFutureNames("futures_pair.txt"))
             {
                 String[] names = fut.Split(',');
-                string sql = names[2];
-                Console.WriteLine(sql);
+                string expression = names[2];
+                Console.WriteLine(expression);
                 foreach (String futname in names[1].Split('|'))
                 {
                     String[] naming = FindFuture(futname).Split(',');
@@ -447,14 +447,14 @@ namespace Futures5MinuteCheck
                     {
                         pricess = GetPriceCME(naming[2]);
                     }
-                    sql = sql.Replace(futname, pricess.ToString());
-                    Console.WriteLine(sql);
+                    expression = expression.Replace(futname, pricess.ToString());
+                    Console.WriteLine(expression);
 
                 }
                 // Pairs are priced leg by leg from live pages, so one pair costs one page download
                 // per leg.
                 DataTable calcs = new DataTable();
-                Decimal pairofprices = Decimal.Parse(calcs.Compute(sql, "").ToString());
+                Decimal pairofprices = Decimal.Parse(calcs.Compute(expression, "").ToString());
 
 
 
