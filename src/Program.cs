@@ -553,9 +553,9 @@ namespace Futures5MinuteCheck
         /// Reads the fractional digits as 32nds. "120.16" becomes 120 + 0.16*100/32 = 120.5. A
         /// fraction of .31 gives 31/32; any fraction above .32 gives more than one whole point.
         /// </summary>
-        private static decimal parseZB(string reader)
+        private static decimal parseZB(string value)
         {
-            return (Math.Floor(Decimal.Parse(reader)) + ((Decimal.Parse(reader) - Math.Floor(Decimal.Parse(reader))) * 100) / 32);
+            return (Math.Floor(Decimal.Parse(value)) + ((Decimal.Parse(value) - Math.Floor(Decimal.Parse(value))) * 100) / 32);
         }
         /// <summary>
         /// Builds one row per table row from the td cells at child positions 3, 5, 6, 7, 8 and 9.
